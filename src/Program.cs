@@ -11,7 +11,7 @@ namespace MelleNia
     /// parameterless constructor's message is what the user sees when that failure reaches the top
     /// level.
     /// </summary>
-    public class Exceptions
+    namespace Exceptions
     {
         public class PackagesFileCreationException : Exception
         {

@@ -80,7 +80,7 @@ public class CommandHandler
                 ConsoleHelper.Log($"pxpm v{version.Major}.{version.Minor}.{version.Build} (cli)");
                 break;
             default:
-                throw new Exceptions.FlagNotFoundException($"Flag \"{flag}\" not recognized.", new Exception());
+                throw new Exceptions.FlagNotFoundException($"Flag \"{flag.Name}\" not recognized.", new Exception());
         }
     }
 }

@@ -63,7 +63,7 @@ public static class SelfUpdateHelper
         }
 
         string updaterPath =
-            Path.Combine(executableMainDirectory, os == OSName.Win ? "updater.exe" : "updater");
+            Path.Combine(executableMainDirectory, os == OSName.Windows ? "updater.exe" : "updater");
         Progress<double> progress = new Progress<double>();
         progress.ProgressChanged += (sender, e) =>
         {
@@ -79,7 +79,7 @@ public static class SelfUpdateHelper
         try
         {
             await WebHelper.DownloadFileAsync(
-                os == OSName.Win ? "https://packages.example/downloads/updater.exe" : "https://packages.example/downloads/updater.linux",
+                os == OSName.Windows ? "https://packages.example/downloads/updater.exe" : "https://packages.example/downloads/updater.linux",
                 updaterPath, progress);
         }
         catch (Exception e)

@@ -1,5 +1,5 @@
 using MelleNia.Helpers;
-using MelleNia.Models.Exceptions;
+using MelleNia.Exceptions;
 using MelleNia.Models.Files;
 using MelleNia.Models.PackageOperations;
 using MelleNia.Models.Responses.Methods;

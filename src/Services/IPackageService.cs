@@ -1,7 +1,7 @@
-using MelleNia.Models.Exceptions;
+using MelleNia.Exceptions;
 using MelleNia.Models.Files;
 using MelleNia.Models.Responses.Methods;
-using MelleNia.Models.Responses.Http.DTOs;
+using MelleNia.Models.Responses;
 
 namespace MelleNia.Services
 {

@@ -1,5 +1,5 @@
 using MelleNia.Helpers;
-using MelleNia.Interfaces;
+using MelleNia.Services;
 using MelleNia.Models.Files;
 using MelleNia.Models.PackageOperations;
 using MelleNia.Models.Responses.Methods;

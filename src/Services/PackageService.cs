@@ -3,7 +3,7 @@ using System.Net;
 using System.Text.Json;
 using MelleNia.Exceptions;
 using MelleNia.Helpers;
-using MelleNia.Interfaces;
+using MelleNia.Services;
 using MelleNia.Models.Files;
 using MelleNia.Models.PackageOperations;
 using MelleNia.Models.Responses.Methods;
