@@ -13,7 +13,12 @@ namespace MelleNia
         public const string PACKAGE_STORAGE_FOLDER = "vendor";
         public const string PACKAGE_STORAGE_DATA_FOLDER = "vendor_data";
         public const string PACKAGE_RUN_SCRIPT_FILE_NAME = "run.pvx";
-        public const string SITE_URL = "https://pkg-registry.example/";
+        /// <summary>
+        /// The registry's root, from which the addresses below are formed; the PXPM_SITE_URL
+        /// environment variable replaces it.
+        /// </summary>
+        public static string SITE_URL =>
+            (Environment.GetEnvironmentVariable("PXPM_SITE_URL") ?? "https://pkg-registry.example").TrimEnd('/') + "/";
 
         public static class COMMANDS
         {
@@ -57,15 +62,15 @@ namespace MelleNia
 
         public static class API
         {
-            public const string BASE_URL = "https://pkg-registry.example/api";
+            public static string BASE_URL => SITE_URL + "api";
             public const string ROUTE_PACKAGE_SINGLE = "/package";
         }
 
         public static class DATA
         {
-            public const string UPDATED_DOWNLOAD_URL_WINDOWS = "https://pkg-registry.example/downloads/updater.exe";
-            public const string UPDATED_DOWNLOAD_URL_LINUX = "https://pkg-registry.example/downloads/updater.linux";
-            public const string VERSION_URL = "https://pkg-registry.example/downloads/version";
+            public static string UPDATED_DOWNLOAD_URL_WINDOWS => SITE_URL + "downloads/updater.exe";
+            public static string UPDATED_DOWNLOAD_URL_LINUX => SITE_URL + "downloads/updater.linux";
+            public static string VERSION_URL => SITE_URL + "downloads/version";
         }
         
         public static class EXAMPLES

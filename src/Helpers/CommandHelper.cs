@@ -61,7 +61,7 @@ public static class CommandHelper
             // a timeout, counts as unreachable.
             client.Timeout = TimeSpan.FromSeconds(10);
 
-            var response = await client.GetAsync("https://packages.example/");
+            var response = await client.GetAsync(Constants.SITE_URL);
             if (response.IsSuccessStatusCode)
                 return true;
 

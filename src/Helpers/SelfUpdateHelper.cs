@@ -24,7 +24,7 @@ public static class SelfUpdateHelper
 
     public static async Task<Version> GetLatestVersion()
     {
-        var response = await WebHelper.GetAsync("https://packages.example/downloads/version");
+        var response = await WebHelper.GetAsync(Constants.DATA.VERSION_URL);
         var version = Version.TryParse(response.ResponseBody, out var ver);
         if (version)
         {
@@ -79,7 +79,7 @@ public static class SelfUpdateHelper
         try
         {
             await WebHelper.DownloadFileAsync(
-                os == OSName.Windows ? "https://packages.example/downloads/updater.exe" : "https://packages.example/downloads/updater.linux",
+                os == OSName.Windows ? Constants.DATA.UPDATED_DOWNLOAD_URL_WINDOWS : Constants.DATA.UPDATED_DOWNLOAD_URL_LINUX,
                 updaterPath, progress);
         }
         catch (Exception e)

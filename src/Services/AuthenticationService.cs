@@ -13,7 +13,7 @@ namespace MelleNia.Services
         {
             // Path.Combine joins the base address and segment with the platform separator, so the
             // URL depends on which separator the platform uses.
-            string endpoint = Path.Combine("https://registry.example/api", "login");
+            string endpoint = Path.Combine(Constants.API.BASE_URL, "login");
 
             var loginData = new
             {
@@ -57,7 +57,7 @@ namespace MelleNia.Services
 
         public static async Task Logout()
         {
-            string endpoint = Path.Combine("https://registry.example/api", "logout");
+            string endpoint = Path.Combine(Constants.API.BASE_URL, "logout");
 
             // The logout request result is ignored and the local session is always cleared
             // afterwards, even if the request failed or no session existed.

@@ -23,7 +23,7 @@ namespace MelleNia.Services
             // An empty version asks the registry for the package without a version segment. A
             // given version is appended as the last path segment.
             string versionParameter = string.IsNullOrEmpty(packageVersion) ? string.Empty : "/" + packageVersion;
-            var response = await WebHelper.GetAsync($"https://packages.example/api/package/{packageName}{versionParameter}", SessionStorageService.LoadSession()?.Token);
+            var response = await WebHelper.GetAsync($"{Constants.API.BASE_URL}{Constants.API.ROUTE_PACKAGE_SINGLE}/{packageName}{versionParameter}", SessionStorageService.LoadSession()?.Token);
             if (response.ResponseStatusCode == HttpStatusCode.OK)
             {
                 string jsonString = response.ResponseBody;
@@ -93,7 +93,7 @@ namespace MelleNia.Services
             try
             {
                 Progress<double> progress = new();
-                string downloadUrl = $"https://packages.example/api/package/{packageModel.Author}/{packageModel.Name}/{packageModel.Version}/download";
+                string downloadUrl = $"{Constants.API.BASE_URL}{Constants.API.ROUTE_PACKAGE_SINGLE}/{packageModel.Author}/{packageModel.Name}/{packageModel.Version}/download";
                 string fileName = packageModel.Name + ".zip";
 
                 string downloadFilePath = Path.Combine(downloadTargetPath, fileName);
