@@ -75,8 +75,8 @@ namespace MelleNia.Commands
                 }
 
                 string packageDescription = ConsoleHelper.AskForInput($"Project description (optional, max {MAX_DESCRIPTION_LENGTH} characters): ");
-                // Only one retry: a second answer over 100 characters is kept as is.
-                if (packageDescription.Length > MAX_DESCRIPTION_LENGTH)
+                // Asks again while the answer is over 100 characters.
+                while (packageDescription.Length > MAX_DESCRIPTION_LENGTH)
                 {
                     ConsoleHelper.Log($"Description is too long (max {MAX_DESCRIPTION_LENGTH} characters).", MessageType.Error);
                     packageDescription = ConsoleHelper.AskForInput($"Project description (max {MAX_DESCRIPTION_LENGTH} characters): ");

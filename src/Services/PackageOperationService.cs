@@ -163,54 +163,6 @@ namespace MelleNia.Services
                         };
                         responseModel.AddUpdatePackage(outdatedPackageModel);
                     }
-
-                    // Dependencies are only checked for packages that are already locked. A newly
-                    // required package is queued alone here, without its dependencies.
-                    List<PackageModel> dependencies = await _packageService.GetPackageDependencies(packageModel);
-
-                    foreach (PackageModel dependency in dependencies)
-                    {
-                        string dependencyKey = PackageHelper.GetPackageKey(dependency);
-
-                        // check if the dependecy is already installed
-                        if (currentPackagesLockModel.Packages.ContainsKey(dependencyKey))
-                        {
-                            // check if the dependecy is maybe in the pxpm.json file, if so we ignore the outdated dependency, instead this will be handled above during outdated package checks
-                            if (!currentPackagesDictionary.ContainsKey(dependencyKey))
-                            {
-                                PackageModel dependencyLockFilePackage = await PackageHelper.ParseSingleLockFilePackage(dependencyKey);
-
-                                // check if the versions arent the same
-                                if (dependency.Version != dependencyLockFilePackage.Version)
-                                {
-                                    OutdatedPackageModel outdatedPackageModel = new()
-                                    {
-                                        PackageName = dependency.Name,
-                                        PackageKey = dependencyKey,
-                                        CurrentVersion = dependencyLockFilePackage.Version,
-                                        NewVersion = dependency.Version,
-                                        CurrentPackageModel = dependencyLockFilePackage,
-                                        NewPackageModel = dependency,
-                                        PackageType = PackageType.Dependency
-                                    };
-                                    responseModel.AddUpdatePackage(outdatedPackageModel);
-                                }
-                            }
-                        }
-                        else
-                        {
-                            NewPackageModel installOperation = new()
-                            {
-                                PackageName = dependency.Name,
-                                PackageKey = dependencyKey,
-                                Version = dependency.Version,
-                                PackageModel = dependency,
-
-                                PackageType = PackageType.Dependency
-                            };
-                            responseModel.AddInstallPackage(installOperation);
-                        }
-                    }
                 }
                 else
                 {
@@ -223,6 +175,53 @@ namespace MelleNia.Services
                         PackageType = PackageType.Package
                     };
                     responseModel.AddInstallPackage(packageInstallOperation);
+                }
+
+                // Dependencies are checked for locked and newly required packages alike.
+                List<PackageModel> dependencies = await _packageService.GetPackageDependencies(packageModel);
+
+                foreach (PackageModel dependency in dependencies)
+                {
+                    string dependencyKey = PackageHelper.GetPackageKey(dependency);
+
+                    // check if the dependecy is already installed
+                    if (currentPackagesLockModel.Packages.ContainsKey(dependencyKey))
+                    {
+                        // check if the dependecy is maybe in the pxpm.json file, if so we ignore the outdated dependency, instead this will be handled above during outdated package checks
+                        if (!currentPackagesDictionary.ContainsKey(dependencyKey))
+                        {
+                            PackageModel dependencyLockFilePackage = await PackageHelper.ParseSingleLockFilePackage(dependencyKey);
+
+                            // check if the versions arent the same
+                            if (dependency.Version != dependencyLockFilePackage.Version)
+                            {
+                                OutdatedPackageModel outdatedPackageModel = new()
+                                {
+                                    PackageName = dependency.Name,
+                                    PackageKey = dependencyKey,
+                                    CurrentVersion = dependencyLockFilePackage.Version,
+                                    NewVersion = dependency.Version,
+                                    CurrentPackageModel = dependencyLockFilePackage,
+                                    NewPackageModel = dependency,
+                                    PackageType = PackageType.Dependency
+                                };
+                                responseModel.AddUpdatePackage(outdatedPackageModel);
+                            }
+                        }
+                    }
+                    else
+                    {
+                        NewPackageModel installOperation = new()
+                        {
+                            PackageName = dependency.Name,
+                            PackageKey = dependencyKey,
+                            Version = dependency.Version,
+                            PackageModel = dependency,
+
+                            PackageType = PackageType.Dependency
+                        };
+                        responseModel.AddInstallPackage(installOperation);
+                    }
                 }
             }
 
@@ -255,14 +254,12 @@ namespace MelleNia.Services
                         string packageKey = PackageHelper.GetPackageKey(package.Value);
 
                         bool isDependencyOfOtherPackageInLockFile = false;
-                        // Despite its name, this flag is true when the package requires something
-                        // that is in the manifest, not when another package requires it.
-                        foreach (KeyValuePair<string, string> dependency in package.Value.Require)
+                        // True when another locked package requires this one.
+                        foreach (KeyValuePair<string, PackageModel> otherPackage in potentialPackageLockModel.Packages)
                         {
-                            string dependencyKey = dependency.Key;
                             // All checks run against the projected models from the conflict check,
                             // so packages installed or updated in the same run count as present.
-                            if (currentPackageModel.Require.ContainsKey(dependencyKey))
+                            if (otherPackage.Key != package.Key && otherPackage.Value.Require.ContainsKey(packageKey))
                             {
                                 isDependencyOfOtherPackageInLockFile = true;
                                 break;
