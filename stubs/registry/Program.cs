@@ -1,5 +1,6 @@
 // Stand-in for pxpm's package registry, which can't be had here: it answers the calls pxpm makes,
-// from a data folder read on each request. Usage: registry [dataFolder] [port]; binds to 127.0.0.1.
+// from a data folder read on each request. Usage: registry [dataFolder] [port] (defaults: data, 5080);
+// binds to 127.0.0.1.
 using System.IO.Compression;
 using System.Text.Json.Nodes;
 using Semver;
