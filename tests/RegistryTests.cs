@@ -22,6 +22,13 @@ public class RegistryTests : IClassFixture<Registry>
 
     PackagesLockModel Lock() => JsonSerializer.Deserialize<PackagesLockModel>(project.Read("package-lock.json"))!;
 
+    void Publish(string author, string name, string version, string require = "{}")
+    {
+        string folder = Path.Combine(registry.Data, "packages", author, name, version);
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "package.json"), $$"""{"name":"{{name}}","author":"{{author}}","version":"{{version}}","require":{{require}}}""");
+    }
+
     void EditRequire(Action<Dictionary<string, string>> edit)
     {
         var package = PackageJson();
@@ -225,6 +232,8 @@ public class RegistryTests : IClassFixture<Registry>
     public void Install_refuses_unknown_installed_and_conflicting_packages()
     {
         Assert.Contains("Package \"acme/nope\" could not be found.", project.Run("n\n", "install", "acme/nope"));
+        Publish("acme", "broken", "1.0.0", """{"acme/missing":"^1.0.0"}""");
+        Assert.Contains("Package \"acme/missing\" could not be found.", project.Run("n\n", "install", "acme/broken"));
         project.Run("n\n", "install", "acme/util@2.0.0");
         Assert.Contains("Package \"acme/util\" is already installed.", project.Run("n\n", "install", "acme/util"));
         string lockFile = project.Read("package-lock.json");

@@ -164,6 +164,10 @@ namespace MelleNia.Services
                     {
                         visitedPackages.Add(currentRequire);
                         PackageModel singlePackageModel = await GetSinglePackageAsync(require.Key, require.Value);
+                        // A dependency the registry cannot return stops the walk, as a missing
+                        // root package does, instead of entering the list as an empty model.
+                        if (singlePackageModel.IsEmpty())
+                            throw new PackageNotFoundException($"Package \"{currentRequire}\" could not be found.");
                         // The constraint from the requiring package overrides whatever
                         // GetSinglePackageAsync set. When two packages require the same
                         // dependency, the constraint seen first during the walk wins.
