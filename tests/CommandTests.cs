@@ -104,5 +104,8 @@ public class CommandTests
         Assert.Equal(("web", "acme", new Version(1, 2, 0)), (package.Name, package.Author, package.Version));
         Assert.Equal("^1.0.0", package.Require["acme/util"]);
         Assert.Contains("\"require\":{\"acme/util\":\"^1.0.0\"}", JsonSerializer.Serialize(package));
+        Assert.Equal("acme", JsonSerializer.Deserialize<PackageModel>("""{"repository":{"type":"git"},"author":"acme"}""")!.Author);
+        Assert.Equal(new Version(2, 0, 0), JsonSerializer.Deserialize<PackageModel>("""{"version":"2"}""")!.Version);
+        Assert.Equal(new Version(1, 3, 0), JsonSerializer.Deserialize<PackageModel>("""{"version":"1.3.0-beta.1"}""")!.Version);
     }
 }

@@ -1,5 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using Semver;
 
 namespace MelleNia.Models.Files;
 
@@ -24,8 +25,7 @@ public class PackageModelConverter : JsonConverter<PackageModel>
             if (reader.TokenType == JsonTokenType.PropertyName)
             {
                 string? propertyName = reader.GetString();
-                // Moves onto the value; any unknown property's value is then passed over by the
-                // outer loop token by token.
+                // Moves onto the value; an unknown property's value is skipped whole below.
                 reader.Read();
 
                 switch (propertyName)
@@ -41,12 +41,17 @@ public class PackageModelConverter : JsonConverter<PackageModel>
                         break;
                     case "version":
                         var versionStr = reader.GetString();
-                        package.Version = versionStr != null ? Version.Parse(versionStr) : new Version(0, 0, 0);
+                        // Read as a semantic version, so "2" gives 2.0.0 and a prerelease or build
+                        // suffix, which Version cannot hold, is dropped.
+                        package.Version = versionStr != null ? SemVersion.Parse(versionStr, SemVersionStyles.Any).WithoutPrereleaseOrMetadata().ToVersion() : new Version(0, 0, 0);
                         break;
                     case "require":
                     // Both keys map to Require, so if both appear the one later in the JSON wins.
                     case "dependencies":  // Handle both "dependencies" and "require"
                         package.Require = JsonSerializer.Deserialize<Dictionary<string, string>>(ref reader, options) ?? new Dictionary<string, string>();
+                        break;
+                    default:
+                        reader.Skip();
                         break;
                 }
             }
