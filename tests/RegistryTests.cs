@@ -63,6 +63,10 @@ public class RegistryTests : IClassFixture<Registry>
         Assert.Contains("Installing 2 package(s) from lock file.", output);
         Assert.Contains("Package acme/runner is already on disk, skipping.", output);
         Assert.Contains("\"version\": \"1.0.0\"", project.Read("vendor/acme/util/package.json"));
+
+        Publish("acme", "zero", "0.4.2");
+        project.Run("n\n", "install", "acme/zero");
+        Assert.Equal("^0.4.2", PackageJson().Require["acme/zero"]);
     }
 
     [Fact]

@@ -153,12 +153,9 @@ public class PackageManager : IPackageManager
             if (string.IsNullOrEmpty(packageVersion))
             {
                 // Without an explicit constraint, a caret range is built from the resolved
-                // version. Below 1.0.0 only the major number is kept, so 0.4.2 becomes "^0", while
-                // 2.3.1 becomes "^2.3.1".
-                if (packageModel.Version < new Version(1, 0, 0))
-                    packageModel.SemanticVersion = $"^{packageModel.Version.Major}";
-                else
-                    packageModel.SemanticVersion = $"^{packageModel.Version}";
+                // version, so 2.3.1 becomes "^2.3.1" and 0.4.2 becomes "^0.4.2", which keeps to
+                // 0.4.x from 0.4.2 on.
+                packageModel.SemanticVersion = $"^{packageModel.Version}";
             }
             else
                 packageModel.SemanticVersion = packageVersion;
