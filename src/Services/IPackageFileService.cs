@@ -8,7 +8,7 @@ namespace MelleNia.Services
     /// </summary>
     public interface IPackageFileService
     {
-        Task InitializePackagesFile(string packageName = "", string packageAuthor = "", string packageDescription = "", string initialPackageVersion = "");
+        Task InitializePackagesFile(string packageName = "", string packageAuthor = "", string packageDescription = "", string initialPackageVersion = "1.0.0");
         Task WritePackagesFile(PackagesModel newPackagesModel);
         Task RemovePackage(string packageKey);
     }

@@ -13,12 +13,12 @@ namespace MelleNia.Services
     {
         public async Task InitializePackagesFile(
             string packageName = "", string packageAuthor = "",
-            string packageDescription = "", string initialPackageVersion = ""
+            string packageDescription = "", string initialPackageVersion = "1.0.0"
         )
         {
-            // new Version throws for the empty default or any string that is not in
-            // "major.minor[.build[.revision]]" form. This happens before the try block, so that
-            // error is not wrapped. For example, "1.0" parses but "" does not.
+            // new Version throws for any string that is not in "major.minor[.build[.revision]]"
+            // form. This happens before the try block, so that error is not wrapped. For example,
+            // "1.0" parses but "" does not.
             var packagesModel = new PackagesModel()
             {
                 Name = packageName,
