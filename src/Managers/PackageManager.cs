@@ -189,13 +189,12 @@ public class PackageManager : IPackageManager
             var listOfDependencies = await _packageService.GetPackageDependencies(packageModel);
             foreach (var dependencyPackageModel in listOfDependencies)
             {
-                // Dependencies already in the lock file, or already queued by an earlier root, are
-                // skipped. A dependency can still be queued while also being a requested root
-                // package.
+                // Dependencies already in the lock file, already queued by an earlier root, or
+                // requested as a root package themselves are skipped.
                 var dependencyKey = PackageHelper.GetPackageKey(dependencyPackageModel);
 
-                // check if dependency is already added
-                if (await PackageHelper.IsPackageInLockFile(dependencyKey))
+                // check if dependency is already added or requested
+                if (await PackageHelper.IsPackageInLockFile(dependencyKey) || packagesDictionary.ContainsKey(dependencyKey))
                     continue;
 
                 // if dependency has been added in a previous iteration, skip

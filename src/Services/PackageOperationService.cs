@@ -38,6 +38,9 @@ namespace MelleNia.Services
             foreach (KeyValuePair<string, string> package in currentPackagesModel.Require)
             {
                 PackageModel packageModel = await _packageService.GetSinglePackageAsync(package.Key, package.Value);
+                // Packages the registry could not return are left out, as the update path does.
+                if (packageModel.IsEmpty())
+                    continue;
                 string packageKey = PackageHelper.GetPackageKey(packageModel);
                 string semVer = package.Value;
                 // The manifest constraint is copied onto the model so it is the one written back
