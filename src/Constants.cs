@@ -5,7 +5,8 @@ namespace MelleNia
     public static class Constants
     {
         /// <summary>
-        /// Same file name as PACKAGE_FILE_NAME; both name the project's package.json.
+        /// The project's package.json; PACKAGE_FILE_NAME, of the same value, names the one inside
+        /// each package under vendor.
         /// </summary>
         public const string PACKAGES_FILE_NAME = "package.json";
         public const string PACKAGES_LOCK_FILES_NAME = "package-lock.json";

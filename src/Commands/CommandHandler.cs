@@ -38,31 +38,31 @@ public class CommandHandler
         
         switch (command)
         {
-            case "init":
+            case Constants.COMMANDS.INIT:
                 await new InitCommand(args, flags).Handle();
                 break;
-            case "install":
+            case Constants.COMMANDS.INSTALL:
                 await new InstallCommand(args, flags).Handle();
                 break;
-            case "remove": 
+            case Constants.COMMANDS.REMOVE: 
                 await new RemoveCommand(args).Handle();
                 break;
-            case "update":
+            case Constants.COMMANDS.UPDATE:
                 await new UpdateCommand(args).Handle();
                 break;
-            case "help":
+            case Constants.COMMANDS.HELP:
                 await new HelpCommand(args).Handle();
                 break;
-            case "update-self":
+            case Constants.COMMANDS.UPDATE_SELF:
                 await new UpdateSelfCommand(args).Handle();
                 break;
-            case "login":
+            case Constants.COMMANDS.LOGIN:
                 await new LoginCommand(args).Handle();
                 break;
-            case "logout":
+            case Constants.COMMANDS.LOGOUT:
                 await new LogoutCommand(args).Handle();
                 break;
-            case "set-executable-path":
+            case Constants.COMMANDS.SET_EXECUTABLE_PATH:
                 await new ExecutablePathCommand(args).Handle();
                 break;
             default:

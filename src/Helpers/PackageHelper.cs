@@ -11,7 +11,7 @@ public static class PackageHelper
     {
         try
         {
-            string json = await File.ReadAllTextAsync("package.json");
+            string json = await File.ReadAllTextAsync(Constants.PACKAGES_FILE_NAME);
             if (string.IsNullOrEmpty(json))
             {
                 throw new Exceptions.PackagesFileParseException();
@@ -30,7 +30,7 @@ public static class PackageHelper
     {
         try
         {
-            string json = await File.ReadAllTextAsync("package-lock.json");
+            string json = await File.ReadAllTextAsync(Constants.PACKAGES_LOCK_FILES_NAME);
             if (string.IsNullOrEmpty(json))
             {
                 throw new Exceptions.LockFileParseException();
@@ -49,7 +49,7 @@ public static class PackageHelper
     {
         try
         {
-            string json = await File.ReadAllTextAsync("package-lock.json");
+            string json = await File.ReadAllTextAsync(Constants.PACKAGES_LOCK_FILES_NAME);
             if (string.IsNullOrEmpty(json))
             {
                 throw new Exceptions.LockFileParseException();
@@ -128,7 +128,7 @@ public static class PackageHelper
     {
         try
         {
-            string json = await File.ReadAllTextAsync(Path.Combine("vendor", packageModel.Author, packageModel.Name, "package.json"));
+            string json = await File.ReadAllTextAsync(Path.Combine(Constants.PACKAGE_STORAGE_FOLDER, packageModel.Author, packageModel.Name, Constants.PACKAGE_FILE_NAME));
             if (string.IsNullOrEmpty(json))
             {
                 throw new Exceptions.LockFileParseException();
@@ -168,17 +168,17 @@ public static class PackageHelper
     
     public static bool PackagesFileExists()
     {
-        return File.Exists("package.json");
+        return File.Exists(Constants.PACKAGES_FILE_NAME);
     }
 
     public static bool LockFileExists()
     {
-        return File.Exists("package-lock.json");
+        return File.Exists(Constants.PACKAGES_LOCK_FILES_NAME);
     }
 
     public static bool IsPackageOnDisk(string packageKey)
     {
-        return File.Exists(Path.Combine("vendor", packageKey, "package.json"));
+        return File.Exists(Path.Combine(Constants.PACKAGE_STORAGE_FOLDER, packageKey, Constants.PACKAGE_FILE_NAME));
     }
 
     public static bool IsInitialized()

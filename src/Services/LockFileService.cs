@@ -70,7 +70,7 @@ namespace MelleNia.Services
 
             try
             {
-                await File.WriteAllTextAsync("package-lock.json", jsonString);
+                await File.WriteAllTextAsync(Constants.PACKAGES_LOCK_FILES_NAME, jsonString);
             }
             catch (IOException ioException)
             {
@@ -99,7 +99,7 @@ namespace MelleNia.Services
                     new JsonSerializerOptions { WriteIndented = true }
                 );
 
-                await File.WriteAllTextAsync("package-lock.json", jsonContent);
+                await File.WriteAllTextAsync(Constants.PACKAGES_LOCK_FILES_NAME, jsonContent);
                 MelleNia.Helpers.ConsoleHelper.Log("Updated lock file.", MessageType.Success);
             }
             catch (Exception ex)

@@ -144,7 +144,7 @@ public class PVXExecutableService
         {
             // Run files are found relative to the current working directory, under
             // vendor/<author>/<name>/run.pvx.
-            string filePath = Path.Combine(Path.Combine("vendor", package.Author, package.Name), "run.pvx");
+            string filePath = Path.Combine(Path.Combine(Constants.PACKAGE_STORAGE_FOLDER, package.Author, package.Name), Constants.PACKAGE_RUN_SCRIPT_FILE_NAME);
             if (File.Exists(filePath))
             {
                 packagesWithRunFile.Add(package);
@@ -185,7 +185,7 @@ public class PVXExecutableService
             case "A":
                 foreach (var _package in packagesWithRunFile)
                 {
-                    string runFilePath = Path.Combine(Path.Combine("vendor", _package.Author, _package.Name), "run.pvx");
+                    string runFilePath = Path.Combine(Path.Combine(Constants.PACKAGE_STORAGE_FOLDER, _package.Author, _package.Name), Constants.PACKAGE_RUN_SCRIPT_FILE_NAME);
                     // Checked again because the file may have been removed since detection.
                     if (File.Exists(runFilePath))
                     {
@@ -203,7 +203,7 @@ public class PVXExecutableService
             case "B":
                 foreach (var package in packagesWithRunFile)
                 {
-                    string runFilePath = Path.Combine(Path.Combine("vendor", package.Author, package.Name), "run.pvx");
+                    string runFilePath = Path.Combine(Path.Combine(Constants.PACKAGE_STORAGE_FOLDER, package.Author, package.Name), Constants.PACKAGE_RUN_SCRIPT_FILE_NAME);
                     if (File.Exists(runFilePath))
                     {
                         string fullPath = Path.GetFullPath(runFilePath);

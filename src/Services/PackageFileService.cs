@@ -34,7 +34,7 @@ namespace MelleNia.Services
 
             try
             {
-                await File.WriteAllTextAsync("package.json", jsonString);
+                await File.WriteAllTextAsync(Constants.PACKAGES_FILE_NAME, jsonString);
             }
             catch (IOException ioException)
             {
@@ -56,7 +56,7 @@ namespace MelleNia.Services
                     newPackagesModel,
                     new JsonSerializerOptions { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }
                 );
-                await File.WriteAllTextAsync("package.json", jsonContent);
+                await File.WriteAllTextAsync(Constants.PACKAGES_FILE_NAME, jsonContent);
                 MelleNia.Helpers.ConsoleHelper.Log("Updated packages file.", MessageType.Success);
             }
             catch (Exception ex)

@@ -61,12 +61,12 @@ namespace MelleNia.Services
         {
             // Author and name come from the registry response and are used as path segments, so
             // both target folders are checked below before anything on disk is touched.
-            string downloadTargetPath = Path.Combine("vendor", packageModel.Author, packageModel.Name);
-            string packageStorageDataFolder = Path.Combine("vendor_data", packageModel.Author, packageModel.Name);
+            string downloadTargetPath = Path.Combine(Constants.PACKAGE_STORAGE_FOLDER, packageModel.Author, packageModel.Name);
+            string packageStorageDataFolder = Path.Combine(Constants.PACKAGE_STORAGE_DATA_FOLDER, packageModel.Author, packageModel.Name);
 
             // The check runs before the delete loop so a name that resolves outside "vendor" can
             // never cause unrelated folders to be emptied.
-            if (!IsInsideFolder("vendor", downloadTargetPath) || !IsInsideFolder("vendor_data", packageStorageDataFolder))
+            if (!IsInsideFolder(Constants.PACKAGE_STORAGE_FOLDER, downloadTargetPath) || !IsInsideFolder(Constants.PACKAGE_STORAGE_DATA_FOLDER, packageStorageDataFolder))
             {
                 throw new PackageDownloadException($"Failed to download or extract package \"{packageModel.Author}/{packageModel.Name}\".",
                     new ArgumentException("The package author or name does not resolve to a folder inside the package folders."));
@@ -273,8 +273,8 @@ namespace MelleNia.Services
             // The key is used as a relative path under "vendor", for example "author/name" becomes
             // "vendor/author/name". It is rejected if it resolves outside that folder or to the
             // folder itself.
-            string packagesDirectory = Path.Combine("vendor", packageKey);
-            if (!IsInsideFolder("vendor", packagesDirectory))
+            string packagesDirectory = Path.Combine(Constants.PACKAGE_STORAGE_FOLDER, packageKey);
+            if (!IsInsideFolder(Constants.PACKAGE_STORAGE_FOLDER, packagesDirectory))
             {
                 throw new ArgumentException($"The package key \"{packageKey}\" does not resolve to a folder inside the vendor folder.", nameof(packageKey));
             }
