@@ -21,7 +21,6 @@ public class HelpCommand : BaseCommand
 
     public override Task Handle()
     {
-        string? currentVersion = SelfUpdateHelper.GetCurrentAppVersion().ToString();
         if (parameters.Length >= 2)
         {
             var specificCommand = parameters[1];
@@ -68,7 +67,7 @@ public class HelpCommand : BaseCommand
         ConsoleHelper.Log("Available commands:", MessageType.Success);
         foreach (Type commandType in commandTypes)
         {
-            var commandMetadata = GetCommandMetadata(commandType)!;
+            var commandMetadata = GetCommandMetadata(commandType);
             ConsoleHelper.Log("  " + commandMetadata.Name + ": ", MessageType.Success, true);
             ConsoleHelper.Log(commandMetadata.Description + "\n", MessageType.Default, true);
         }

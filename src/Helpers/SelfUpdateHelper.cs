@@ -25,8 +25,8 @@ public static class SelfUpdateHelper
     public static async Task<Version> GetLatestVersion()
     {
         var response = await WebHelper.GetAsync(Constants.DATA.VERSION_URL);
-        var version = Version.TryParse(response.ResponseBody, out var ver);
-        if (version)
+        var isParsed = Version.TryParse(response.ResponseBody, out var ver);
+        if (isParsed)
         {
             return ver!;
         }

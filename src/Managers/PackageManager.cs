@@ -460,7 +460,6 @@ public class PackageManager : IPackageManager
         var packageFileExists = PackageHelper.PackagesFileExists();
 
         var currentLockFileModel = new PackagesLockModel();
-        new PackagesModel();
 
         var lockFilePackageCount = 0;
 
@@ -473,9 +472,8 @@ public class PackageManager : IPackageManager
 
         if (packageFileExists)
         {
-            // The packages file is parsed only for its effect and the count is discarded. A
-            // malformed file can still throw here.
-            _ = (await PackageHelper.ParseCurrentPackagesFile()).Require.Count;
+            // The packages file is parsed only for its effect: a malformed file throws here.
+            await PackageHelper.ParseCurrentPackagesFile();
         }
 
         // fail if files do not exist

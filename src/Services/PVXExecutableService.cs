@@ -183,15 +183,15 @@ public class PVXExecutableService
         switch (response)
         {
             case "A":
-                foreach (var _package in packagesWithRunFile)
+                foreach (var package in packagesWithRunFile)
                 {
-                    string runFilePath = Path.Combine(Path.Combine(Constants.PACKAGE_STORAGE_FOLDER, _package.Author, _package.Name), Constants.PACKAGE_RUN_SCRIPT_FILE_NAME);
+                    string runFilePath = Path.Combine(Path.Combine(Constants.PACKAGE_STORAGE_FOLDER, package.Author, package.Name), Constants.PACKAGE_RUN_SCRIPT_FILE_NAME);
                     // Checked again because the file may have been removed since detection.
                     if (File.Exists(runFilePath))
                     {
                         string fullPath = Path.GetFullPath(runFilePath);
                         ConsoleHelper.Log("", MessageType.Default);
-                        ConsoleHelper.Log("- Executing 'run.pvx' for " +  PackageHelper.GetPackageKey(_package) + " using " + fullPath, MessageType.Success);
+                        ConsoleHelper.Log("- Executing 'run.pvx' for " +  PackageHelper.GetPackageKey(package) + " using " + fullPath, MessageType.Success);
                         await ExecuteRunFile(fullPath);
                     }
                     else

@@ -24,7 +24,7 @@ namespace MelleNia.Services
         }
 
         /// <summary>
-        /// Parses the packages in the "pxpm.json" file and prepares all the installs the package manager needs to do into one <c>PackageOperationModel</c>.
+        /// Parses the packages in the "package.json" file and prepares all the installs the package manager needs to do into one <c>PackageOperationModel</c>.
         /// </summary>
         /// <returns>A <c>PackageOperationModel</c> for all the needed installs.</returns>
         public async Task<PackageOperationModel> ParsePackageInstallOperations()
@@ -75,11 +75,11 @@ namespace MelleNia.Services
 
                 foreach (PackageModel dependency in dependencies)
                 {
-                    string dependecyKey = PackageHelper.GetPackageKey(dependency);
+                    string dependencyKey = PackageHelper.GetPackageKey(dependency);
                     NewPackageModel installOperation = new()
                     {
                         PackageName = dependency.Name,
-                        PackageKey = dependecyKey,
+                        PackageKey = dependencyKey,
                         Version = dependency.Version,
                         SemanticVersion = dependency.SemanticVersion,
                         PackageModel = dependency,
@@ -93,7 +93,7 @@ namespace MelleNia.Services
         }
 
         /// <summary>
-        /// Parses the packages in the "pxpm.json" file along with the packages in the "pxpm.lock" file
+        /// Parses the packages in the "package.json" file along with the packages in the "package-lock.json" file
         /// and prepares all the updates and installs the package manager needs to do into one <c>PackageOperationModel</c>.
         /// <param name="customPackagesDictionary">Can be used to customize packages before preparing update operations.</param>
         /// </summary>
@@ -187,10 +187,10 @@ namespace MelleNia.Services
                 {
                     string dependencyKey = PackageHelper.GetPackageKey(dependency);
 
-                    // check if the dependecy is already installed
+                    // check if the dependency is already installed
                     if (currentPackagesLockModel.Packages.ContainsKey(dependencyKey))
                     {
-                        // check if the dependecy is maybe in the pxpm.json file, if so we ignore the outdated dependency, instead this will be handled above during outdated package checks
+                        // check if the dependency is maybe in the package.json file, if so we ignore the outdated dependency, instead this will be handled above during outdated package checks
                         if (!currentPackagesDictionary.ContainsKey(dependencyKey))
                         {
                             PackageModel dependencyLockFilePackage = await PackageHelper.ParseSingleLockFilePackage(dependencyKey);
@@ -233,7 +233,7 @@ namespace MelleNia.Services
 
         /// <summary>
         /// Parses the current packages and packages lock model in an attempt to find packages that are
-        /// not needed anymore, both by the pxpm.json and packages listed in the pxpm.lock file.
+        /// not needed anymore, both by the package.json and packages listed in the package-lock.json file.
         /// </summary>
         /// <param name="potentialPackageLockModel">Current lock file model with eventual updates, installs and removes already made to it.</param>
         /// <param name="potentialPackagesModel">Current packages file model with eventual updates and installs already made to it.</param>
@@ -288,7 +288,6 @@ namespace MelleNia.Services
                             foreach (var lockFilePackage in potentialPackageLockModel.Packages)
                             {
                                 PackageModel lockFilePackageModel = lockFilePackage.Value;
-                                string lockFilePackageKey = PackageHelper.GetPackageKey(lockFilePackageModel);
                                 foreach (KeyValuePair<string, string> lockFileDependency in lockFilePackageModel.Require)
                                 {
                                     lockFileDependencyKeys.Add(lockFileDependency.Key);
@@ -489,7 +488,7 @@ namespace MelleNia.Services
                             {
                                 currentLockFileModel.Packages.Remove(packageToRemove.PackageKey);
                                 // The manifest is flagged here even when only the lock file
-                                // changed. A manifest entry removed at 433 without a matching lock
+                                // changed. A manifest entry removed above without a matching lock
                                 // entry does not set the flag.
                                 shouldUpdatePackagesFile = true;
                             }
